@@ -1,0 +1,132 @@
+using System;
+using D07.Models.Enums;
+using SerialPortsUtils.Exceptions;
+using System.Threading;
+
+namespace D07.Client.Helpers
+{
+    public class CMDHelper:IDisposable
+    {
+        /// <summary>
+        /// Static, so every CMDHelper instance shares the same lock around device commands.
+        /// </summary>
+        public static readonly object _SyncRoot = new object();
+
+        /// <summary>
+        /// Returns true only when func completed; on timeout or read-error the matching handler
+        /// runs, any other exception is swallowed, and model stays null.
+        /// </summary>
+        public bool CMDWarperWithLock<T>(Func<T> func, out T model, int lockTimeOut = 1000) where T : class {
+            bool IsLocked = false;
+            model = default(T);
+            try {
+                // The call runs even when TryEnter times out, so func is not guaranteed exclusive
+                // access; only a lock actually taken is released in finally.
+                IsLocked = Monitor.TryEnter(_SyncRoot, lockTimeOut);
+                model = func();
+                return true;
+            }
+            catch (TimeoutException ex) {
+                if (TimeOutHanlder != null)
+                    TimeOutHanlder(ex);
+            }
+            catch (ReadErrorDataException ex) {
+                if (ReadErrorDataHandler != null)
+                    ReadErrorDataHandler(ex);
+            }
+            catch (Exception) {
+            }
+            finally {
+                if (IsLocked)
+                    System.Threading.Monitor.Exit(_SyncRoot);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Same locking and error routing as the generic overload, for calls with no result.
+        /// </summary>
+        public bool CMDWarperWithLock(Action func, int lockTimeOut = 1000) {
+            bool IsLocked = false;
+            try {
+                IsLocked = Monitor.TryEnter(_SyncRoot, lockTimeOut);
+                func();
+                return true;
+            }
+            catch (TimeoutException ex) {
+                if (TimeOutHanlder != null)
+                    TimeOutHanlder(ex);
+            }
+            catch (ReadErrorDataException ex) {
+                if (ReadErrorDataHandler != null)
+                    ReadErrorDataHandler(ex);
+            }
+            catch (Exception) {
+            }
+            finally {
+                if (IsLocked)
+                    System.Threading.Monitor.Exit(_SyncRoot);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Runs func with no lock; returns false and leaves model at its default when func throws.
+        /// </summary>
+        public bool CMDWarper<T>(Func<T> func, out T model) {
+            bool r = false;
+            model = default(T);
+            try {
+                model = func();
+                r = true;
+            }
+            catch (TimeoutException ex) {
+                if (TimeOutHanlder != null)
+                    TimeOutHanlder(ex);
+            }
+            catch (ReadErrorDataException ex) {
+                if (ReadErrorDataHandler != null)
+                    ReadErrorDataHandler(ex);
+            }
+            catch (Exception ex) {
+                Console.WriteLine(ex.Message);
+            }
+            return r;
+        }
+
+        /// <summary>
+        /// Unlocked, no-result variant; failures reach the handlers or the console and the caller
+        /// gets no signal.
+        /// </summary>
+        public void CMDWarper(Action func) {
+            try {
+                func();
+            }
+            catch (TimeoutException ex) {
+                if (TimeOutHanlder != null)
+                    TimeOutHanlder(ex);
+            }
+            catch (ReadErrorDataException ex) {
+                if (ReadErrorDataHandler != null)
+                    ReadErrorDataHandler(ex);
+            }
+            catch (Exception ex) {
+                Console.WriteLine(ex.Message);
+            }
+
+        }
+
+        public Action<TimeoutException> TimeOutHanlder { get; set; }
+ 
+        public Action<ReadErrorDataException> ReadErrorDataHandler { get; set; }
+
+        /// <summary>
+        /// Dropping the handlers lets subscribers be collected; later failures are then only
+        /// swallowed.
+        /// </summary>
+        public void Dispose() {
+            TimeOutHanlder = null;
+            ReadErrorDataHandler = null;
+        }
+    }
+}
