@@ -1,0 +1,8 @@
+namespace D07.Models.Enums
+{
+    public enum FuelTypes
+    {
+        Petrol,
+        Gas
+    }
+}
