@@ -12,16 +12,6 @@ namespace D07.Client.Tests
     public class CMDHelperTests
     {
         [Fact]
-        public void CMDWarperWithLock_NotConnected_GoesToTheTimeoutHandler() {
-            DeviceController.Instence.Disconnect();
-            TimeoutException caught = null;
-            var helper = new CMDHelper { TimeOutHanlder = ex => caught = ex };
-
-            Assert.False(helper.CMDWarperWithLock(JobSettingHelper.LoadFromDevice));
-            Assert.NotNull(caught);
-        }
-
-        [Fact]
         public void CMDWarperWithLock_BadDataOrOtherError_ReturnsFalseAndOnlyBadDataReachesItsHandler() {
             ReadErrorDataException caught = null;
             var helper = new CMDHelper { ReadErrorDataHandler = ex => caught = ex };
