@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using D07.Client.Helpers;
-using D07.Devices;
 using D07.Models.Enums;
 using D07.Models.Settings;
 using SerialPortsUtils.Exceptions;
