@@ -13,16 +13,19 @@ namespace D07.Client.Helpers
         public static readonly object _SyncRoot = new object();
 
         /// <summary>
-        /// Returns true only when func completed; on timeout or read-error the matching handler
-        /// runs, any other exception is swallowed, and model stays null.
+        /// Returns true only when func completed; false when the lock is not had within
+        /// lockTimeOut. On timeout or read-error the matching handler runs, any other exception is
+        /// swallowed, and model stays null.
         /// </summary>
         public bool CMDWarperWithLock<T>(Func<T> func, out T model, int lockTimeOut = 1000) where T : class {
             bool IsLocked = false;
             model = default(T);
             try {
-                // The call runs even when TryEnter times out, so func is not guaranteed exclusive
-                // access; only a lock actually taken is released in finally.
+                // func runs only once the lock is taken; when TryEnter times out it does not run
+                // and false is returned.
                 IsLocked = Monitor.TryEnter(_SyncRoot, lockTimeOut);
+                if (IsLocked == false)
+                    return false;
                 model = func();
                 return true;
             }
@@ -50,6 +53,8 @@ namespace D07.Client.Helpers
             bool IsLocked = false;
             try {
                 IsLocked = Monitor.TryEnter(_SyncRoot, lockTimeOut);
+                if (IsLocked == false)
+                    return false;
                 func();
                 return true;
             }

@@ -12,16 +12,17 @@ namespace D07.Client.Helpers
         public static JobSettings JobSettings { get; set; }
         /// <summary>
         /// Replaces JobSettings with a fresh snapshot read from the controller; each read here may
-        /// throw on timeout or bad data.
+        /// throw on timeout or bad data, and then JobSettings keeps what it held.
         /// </summary>
         public static void LoadFromDevice() {
            
-            JobSettings = new JobSettings();
             var ecu = DeviceController.Instence.GetECUSetting();
             var maptable = DeviceController.Instence.GetMapTable();
 
             var RedTemperature = DeviceController.Instence.GetRedTempCorrectionSettings();
             var GasTemperature = DeviceController.Instence.GetGasTempCorrectionSettings();
+
+            JobSettings = new JobSettings();
 
             JobSettings.TempCorrection = new TempCorrectionSettings();
             
@@ -47,14 +48,14 @@ namespace D07.Client.Helpers
             try {
                 var xmlSerializer = new XmlSerializer(typeof(JobSettings));
 
-                // Overwrites the target file; serialization errors are only written to the
-                // console.
+                // Overwrites the target file; errors are written to the console and passed on.
                 using (StreamWriter streamWriter = new StreamWriter(file)) {
                     xmlSerializer.Serialize(streamWriter, JobSettings);
                 }
             }
             catch (Exception ex) {
                 Console.WriteLine(ex.Message);
+                throw;
             }
         }
         public static void LoadFromFile(string file = null) {
@@ -91,6 +92,7 @@ namespace D07.Client.Helpers
                     }
                     catch (Exception ex) {
                         Console.WriteLine(ex.Message);
+                        throw;
                     }
                     finally {
                         DeviceController.Instence.Setting.ReadTimeOut = timeOut;

@@ -18,11 +18,11 @@ namespace D07.Client.Helpers
         public static LangInfo CurrentInfo { get; private set; }
 
         /// <summary>
-        /// Resolved against the current working directory, not the executable's folder.
+        /// Resolved against the executable's folder, whatever the current directory is.
         /// </summary>
         public static string LangDir {
             get {
-                return Path.Combine(Directory.GetCurrentDirectory(), Settings.Default.LanguageDir);
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, Settings.Default.LanguageDir);
             }
         }
 
@@ -45,7 +45,7 @@ namespace D07.Client.Helpers
         /// </summary>
         public static void InitLanguage() {
             LangHelper.InitList();
-            string filename = Path.Combine(Directory.GetCurrentDirectory(), "language.ini");
+            string filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "language.ini");
 
             LangInfo besetLang = null;
 
@@ -193,7 +193,7 @@ namespace D07.Client.Helpers
             CurrentInfo = LangHelper.LangList.Single(m => m.FileName == langfile);
             CurrentWords = _cache;
 
-            string filename = Path.Combine(Directory.GetCurrentDirectory(), "language.ini");
+            string filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "language.ini");
 
             // Every successful switch is persisted so the next start reuses it.
             using (StreamWriter sw = new StreamWriter(filename, false, Encoding.GetEncoding("gb2312"))) {

@@ -7,7 +7,7 @@ namespace D07.Client.Properties
         public static Settings Default { get; } = (Settings)Synchronized(new Settings());
 
         /// <summary>
-        /// The folder of the .lng files, relative to the current directory.
+        /// The folder of the .lng files, relative to the executable's folder.
         /// </summary>
         [ApplicationScopedSetting]
         [DefaultSettingValue("Languages")]

@@ -49,6 +49,19 @@ namespace D07.Client.Tests
             Assert.True(lockedDuringCall);
             Assert.Equal("read", model);
             Assert.True(otherThreadGetsLock());
+
+            // While another thread holds the lock past the timeout, nothing runs.
+            bool ran = false;
+            var holder = new Thread(() => {
+                lock (CMDHelper._SyncRoot)
+                    Thread.Sleep(500);
+            });
+            holder.Start();
+            while (otherThreadGetsLock())
+                Thread.Yield();
+            Assert.False(new CMDHelper().CMDWarperWithLock(() => { ran = true; }, 50));
+            Assert.False(ran);
+            holder.Join();
         }
 
         [Fact]

@@ -6,6 +6,8 @@ using D07.Client.UI;
 using D07.Devices;
 using D07.Models.Enums;
 using D07.Models.Settings;
+using SerialPortsUtils.BaseSerialPortAgent;
+using SerialPortsUtils.Exceptions;
 using Xunit;
 
 namespace D07.Client.Tests
@@ -48,6 +50,10 @@ namespace D07.Client.Tests
             Assert.Equal(9, read.MapTable.ExtraThreshold);
             Assert.Equal(-3, read.TempCorrection.GasTemp.Corrections[7]);
             Assert.Equal(8, read.TempCorrection.RedTemp.Temps.Length);
+
+            device.Disconnect();
+            Assert.Throws<TimeoutException>(() => JobSettingHelper.LoadFromDevice());
+            Assert.Same(read, JobSettingHelper.JobSettings);
         }
 
         [Fact]
@@ -61,6 +67,8 @@ namespace D07.Client.Tests
             Assert.Equal(4, saved.CarParmamters.Cylinders);
             Assert.Equal(64, saved.MapTable.Data.Length);
             Assert.Equal(8, saved.TempCorrection.RedTemp.Corrections.Length);
+
+            Assert.Throws<DirectoryNotFoundException>(() => JobSettingHelper.SaveToFile(Path.Combine(file + ".missing", "settings.xml")));
         }
 
         [Fact]
@@ -104,6 +112,17 @@ namespace D07.Client.Tests
             Assert.Equal(-9, saved.TempCorrection.GasTemp.Corrections[3]);
             Assert.Equal(wanted.Sensors.MiniGasTemp, device.GetECUSetting().Sensors.MiniGasTemp);
             Assert.Equal(1000, device.Setting.ReadTimeOut);
+
+            // A short reply from the Alfa register (command 0x01) fails the read, and the load says so.
+            var line = new SerialPortAgent();
+            line.Open();
+            line.SendAndRead(new byte[] { 0x01, 0, 0xFF });
+            try {
+                Assert.Throws<ReadErrorDataException>(() => JobSettingHelper.LoadFromFile(file));
+            }
+            finally {
+                device.SetAlfa(0);
+            }
         }
     }
 }

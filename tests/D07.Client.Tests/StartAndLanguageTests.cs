@@ -17,13 +17,16 @@ namespace D07.Client.Tests
 {
     public class StartAndLanguageTests
     {
+        private static readonly string Ini = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "language.ini");
+
         public StartAndLanguageTests() {
-            // LangHelper reads Languages/ and writes language.ini in the current directory.
-            Directory.SetCurrentDirectory(AppDomain.CurrentDomain.BaseDirectory);
+            // Started elevated, the current directory is not the program's folder; LangHelper
+            // reads Languages/ and writes language.ini in the program's folder all the same.
+            Directory.SetCurrentDirectory(Path.GetTempPath());
         }
 
         private static void Remember(string langFile) {
-            File.WriteAllLines("language.ini", new[] { langFile, "2.3" });
+            File.WriteAllLines(Ini, new[] { langFile, "2.3" });
             Settings.Default.LangNotSet = false;
         }
 
@@ -78,7 +81,7 @@ namespace D07.Client.Tests
             }
 
             Assert.Equal(expected, LangHelper.CurrentInfo.FileName);
-            Assert.Equal(expected, File.ReadLines("language.ini").First());
+            Assert.Equal(expected, File.ReadLines(Ini).First());
             Assert.False(Settings.Default.LangNotSet);
         }
 
@@ -103,7 +106,7 @@ namespace D07.Client.Tests
 
                 Assert.Equal("D07 客户端", form.Text);
                 Assert.Contains(panel.Controls.OfType<Button>(), b => b.Text == "读取");
-                Assert.Equal("Chinese.lng", File.ReadLines("language.ini").First());
+                Assert.Equal("Chinese.lng", File.ReadLines(Ini).First());
             }
         }
 
