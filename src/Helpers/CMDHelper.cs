@@ -30,8 +30,8 @@ namespace D07.Client.Helpers
                 return true;
             }
             catch (TimeoutException ex) {
-                if (TimeOutHanlder != null)
-                    TimeOutHanlder(ex);
+                if (TimeOutHandler != null)
+                    TimeOutHandler(ex);
             }
             catch (ReadErrorDataException ex) {
                 if (ReadErrorDataHandler != null)
@@ -59,8 +59,8 @@ namespace D07.Client.Helpers
                 return true;
             }
             catch (TimeoutException ex) {
-                if (TimeOutHanlder != null)
-                    TimeOutHanlder(ex);
+                if (TimeOutHandler != null)
+                    TimeOutHandler(ex);
             }
             catch (ReadErrorDataException ex) {
                 if (ReadErrorDataHandler != null)
@@ -86,8 +86,8 @@ namespace D07.Client.Helpers
                 r = true;
             }
             catch (TimeoutException ex) {
-                if (TimeOutHanlder != null)
-                    TimeOutHanlder(ex);
+                if (TimeOutHandler != null)
+                    TimeOutHandler(ex);
             }
             catch (ReadErrorDataException ex) {
                 if (ReadErrorDataHandler != null)
@@ -108,8 +108,8 @@ namespace D07.Client.Helpers
                 func();
             }
             catch (TimeoutException ex) {
-                if (TimeOutHanlder != null)
-                    TimeOutHanlder(ex);
+                if (TimeOutHandler != null)
+                    TimeOutHandler(ex);
             }
             catch (ReadErrorDataException ex) {
                 if (ReadErrorDataHandler != null)
@@ -121,7 +121,7 @@ namespace D07.Client.Helpers
 
         }
 
-        public Action<TimeoutException> TimeOutHanlder { get; set; }
+        public Action<TimeoutException> TimeOutHandler { get; set; }
  
         public Action<ReadErrorDataException> ReadErrorDataHandler { get; set; }
 
@@ -130,7 +130,7 @@ namespace D07.Client.Helpers
         /// swallowed.
         /// </summary>
         public void Dispose() {
-            TimeOutHanlder = null;
+            TimeOutHandler = null;
             ReadErrorDataHandler = null;
         }
     }

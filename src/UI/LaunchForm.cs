@@ -58,7 +58,7 @@ namespace D07.Client.UI
                 }
             };
 
-            cmdHelper.TimeOutHanlder = ex => statusLabel.Text = LangHelper.CurrentWords["TimeOut"];
+            cmdHelper.TimeOutHandler = ex => statusLabel.Text = LangHelper.CurrentWords["TimeOut"];
             cmdHelper.ReadErrorDataHandler = ex => statusLabel.Text = LangHelper.CurrentWords["ReadErrorData"];
             FormClosed += (s, e) => cmdHelper.Dispose();
 
