@@ -65,16 +65,16 @@ namespace D07.Client
 
             if (MessageBox.Show(msg, "Error", MessageBoxButtons.OKCancel, MessageBoxIcon.Error) == DialogResult.OK) {
 
-                Process MyText = new Process();
+                Process process = new Process();
 
                 //设置文件目录
-                MyText.StartInfo.FileName = Application.ExecutablePath;
+                process.StartInfo.FileName = Application.ExecutablePath;
 
                 //管理员运行模式
-                MyText.StartInfo.Verb = "runas";
+                process.StartInfo.Verb = "runas";
 
                 //启动进程
-                MyText.Start();
+                process.Start();
             }
 
             Application.ExitThread();
