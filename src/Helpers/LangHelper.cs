@@ -47,20 +47,20 @@ namespace D07.Client.Helpers
             LangHelper.InitList();
             string filename = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "language.ini");
 
-            LangInfo besetLang = null;
+            LangInfo bestLang = null;
 
             if (Settings.Default.LangNotSet || File.Exists(filename) == false) {
                 // Headers without a LanguageID keep LCID -1 and are never matched; SingleOrDefault
                 // throws if two files share an LCID.
-                besetLang = LangHelper.LangList.SingleOrDefault(m => m.LCID != -1 && m.LCID == Thread.CurrentThread.CurrentUICulture.LCID);
+                bestLang = LangHelper.LangList.SingleOrDefault(m => m.LCID != -1 && m.LCID == Thread.CurrentThread.CurrentUICulture.LCID);
 
                 using (StreamWriter sw = new StreamWriter(filename, false, Encoding.GetEncoding("gb2312"))) {
-                    if (besetLang != null) {
-                        sw.WriteLine(besetLang.FileName);
+                    if (bestLang != null) {
+                        sw.WriteLine(bestLang.FileName);
                     }
                     else {
                         sw.WriteLine("English.lng");
-                        besetLang = LangHelper.LangList.Single(m => m.FileName == "English.lng");
+                        bestLang = LangHelper.LangList.Single(m => m.FileName == "English.lng");
                     }                 
                     // language.ini holds the file name on the first line and the format version on
                     // the second.
@@ -75,11 +75,11 @@ namespace D07.Client.Helpers
                 using (StreamReader sr = new StreamReader(filename, Encoding.GetEncoding("gb2312"))) {
                     string langName = sr.ReadLine();
                     // Single throws if the stored name is not among the valid language files.
-                    besetLang = LangHelper.LangList.Single(m => m.FileName == langName);
+                    bestLang = LangHelper.LangList.Single(m => m.FileName == langName);
                 }
             }
 
-            LangHelper.SetCurrentWords(besetLang.FileName);
+            LangHelper.SetCurrentWords(bestLang.FileName);
         }
 
         /// <summary>
