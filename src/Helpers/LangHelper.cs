@@ -97,9 +97,7 @@ namespace D07.Client.Helpers
 
             foreach (var file in filelist) {
 
-                Encoding ecode = Encoding.UTF8;
-
-                using (StreamReader sr = new StreamReader(file, ecode)) {
+                using (StreamReader sr = new StreamReader(file, Encoding.UTF8)) {
 
                     int CanBeAdd = 0;
 
@@ -169,9 +167,7 @@ namespace D07.Client.Helpers
 
             Dictionary<string, string> _cache = new Dictionary<string, string>();
 
-            var ecode = Encoding.UTF8;
-
-            using (StreamReader sr = new StreamReader(currentLang, ecode)) {
+            using (StreamReader sr = new StreamReader(currentLang, Encoding.UTF8)) {
 
                 do {
                     string text = sr.ReadLine();
